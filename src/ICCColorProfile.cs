@@ -3,9 +3,12 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Objo.Runtime.Abstractions;
+using Valsatia.RawBitmap;
 
 namespace Valsatia.ColorManagement
 {
+    using RawBitmap = Valsatia.RawBitmap.RawBitmap;
+
     [ObjoExport]
     public class ICCColorProfile : IDisposable
     {
