@@ -256,10 +256,11 @@ namespace Valsatia.ColorManagement
 
             ICCColorProfile_CMYKColorToRGBColor(c, m, y, k, cmykProfilePtr, ref r, ref g, ref b, ref a, rgbProfilePtr);
 
-            // Converts back to 0–255 by truncating, not rounding: 0.502 * 255 = 128.01 becomes
-            // 128, and 0.999 * 255 = 254.7 becomes 254. A value outside 0.0–1.0 does not fit in a
-            // byte. The argument order is alpha, red, green, blue.
-            return new ObjoColour((byte)(a * 255.0), (byte)(r * 255.0), (byte)(g * 255.0), (byte)(b * 255.0));
+            // Converts back to 0–255 by rounding to the nearest step: 0.502 * 255 = 128.01 becomes
+            // 128, and 0.999 * 255 = 254.7 becomes 255, so a value just under a step, such as 0.2 * 255,
+            // still comes back as 51. A value outside 0.0–1.0 does not fit in a byte. The argument
+            // order is alpha, red, green, blue.
+            return new ObjoColour((byte)Math.Round(a * 255.0), (byte)Math.Round(r * 255.0), (byte)Math.Round(g * 255.0), (byte)Math.Round(b * 255.0));
         }
 
         public static ICCColorProfile FromRawBitmap(RawBitmap bitmap)
