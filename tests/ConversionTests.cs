@@ -21,6 +21,14 @@ public class ConversionTests : PluginTest
     private static double[] Values(CMYKColour c) => new double[] { c.Cyan, c.Magenta, c.Yellow, c.Black };
     private static double[] Values(ObjoColour c) => new double[] { c.Red, c.Green, c.Blue, c.Alpha };
 
+    /// <summary>A bitmap's channels on the 0-255 scale, whatever its depth.</summary>
+    private static double[] Values(RawBitmap bitmap) => bitmap.BitsPerChannel switch
+    {
+        8 => bitmap.Pixels.ToArray().Select(v => (double)v).ToArray(),
+        16 => MemoryMarshal.Cast<byte, ushort>(bitmap.Pixels).ToArray().Select(v => v / 257.0).ToArray(),
+        _ => MemoryMarshal.Cast<byte, float>(bitmap.Pixels).ToArray().Select(v => v * 255.0).ToArray(),
+    };
+
     [Fact]
     public void Colour_ConvertsThroughIccProfilesLikeTransicc()
     {
@@ -70,13 +78,7 @@ public class ConversionTests : PluginTest
         var adobe = Call("CreateRGB_Adobe_Profile");
         using var result = (RawBitmap)Call(ConvertTo, adobe, bitmap, depth)!;
         Assert.Equal((3, true, depth), (result.Channels, result.HasAlpha, result.BitsPerChannel));
-        double[] values = depth switch
-        {
-            8 => result.Pixels.ToArray().Select(v => (double)v).ToArray(),
-            16 => MemoryMarshal.Cast<byte, ushort>(result.Pixels).ToArray().Select(v => v / 257.0).ToArray(),
-            _ => MemoryMarshal.Cast<byte, float>(result.Pixels).ToArray().Select(v => v * 255.0).ToArray(),
-        };
-        Near(AdobeExpected, values, 1);
+        Near(AdobeExpected, Values(result), 1);
         Assert.Equal(Call("Description", adobe), Call("Description", Call(FromBitmap, result)));
     }
 
@@ -85,7 +87,7 @@ public class ConversionTests : PluginTest
     {
         using var bitmap = Bitmap(3, true, 255, 0, 0, 77, 128, 128, 128, 200);
         using var result = (RawBitmap)Call(Convert, Load("a98.icc"), bitmap)!;
-        Near(AdobeExpected, result.Pixels.ToArray().Select(v => (double)v).ToArray(), 1);
+        Near(AdobeExpected, Values(result), 1);
         Assert.Equal("Unsupported depth; use 8, 16 or 32 bits per channel", Error(ConvertTo, Load("a98.icc"), bitmap, 12));
     }
 
@@ -111,7 +113,7 @@ public class ConversionTests : PluginTest
         Assert.Equal("The color channels of the bitmap and the color profile do not match", Error(InPlace, Load("ps_cmyk.icc"), bitmap));
         Assert.Equal(new byte[] { 255, 0, 0 }, bitmap.Pixels.ToArray());
         Call(InPlace, Load("a98.icc"), bitmap);
-        Near(AdobeExpected[..3], bitmap.Pixels.ToArray().Select(v => (double)v).ToArray(), 1);
+        Near(AdobeExpected[..3], Values(bitmap), 1);
         Assert.Equal(Call("Description", Load("a98.icc")), Call("Description", Call(FromBitmap, bitmap)));
     }
 
