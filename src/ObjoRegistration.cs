@@ -153,28 +153,28 @@ public static class ObjoRegistration
         registrar.RegisterAsyncMethod("Valsatia.ColorManagement.ICCColorProfile", "ConvertToColorProfileAsync", "ConvertToColorProfileAsync(Valsatia.RawBitmap,Valsatia.ColorManagement.Depths)", ObjoAsyncConcurrency.Parallel, static invocation =>
         {
             var instance = (ColorProfile)invocation.GetInstance(0)!;
-            var argument1 = (RawBitmap.RawBitmap)invocation.GetInstance(1)!;
-            var argument2 = (Depths)invocation.GetInteger(2);
+            var bitmap = (RawBitmap.RawBitmap)invocation.GetInstance(1)!;
+            var destinationHint = (Depths)invocation.GetInteger(2);
             // Reads all arguments before BeginAsync so the lambda captures plain values rather
             // than the invocation's argument slots; the result callback then hands the converted
             // bitmap back as an instance.
-            invocation.BeginAsync<RawBitmap.RawBitmap>(start => instance.ConvertToColorProfileAsync(argument1, argument2), result => invocation.SetInstanceResult(result));
+            invocation.BeginAsync<RawBitmap.RawBitmap>(cancellationToken => instance.ConvertToColorProfileAsync(bitmap, destinationHint), result => invocation.SetInstanceResult(result));
         });
 
         registrar.RegisterAsyncMethod("Valsatia.ColorManagement.ICCColorProfile", "ConvertToColorProfileAsync", "ConvertToColorProfileAsync(Valsatia.RawBitmap)", ObjoAsyncConcurrency.Parallel, static invocation =>
         {
             var instance = (ColorProfile)invocation.GetInstance(0)!;
-            var argument1 = (RawBitmap.RawBitmap)invocation.GetInstance(1)!;
-            invocation.BeginAsync<RawBitmap.RawBitmap>(start => instance.ConvertToColorProfileAsync(argument1), result => invocation.SetInstanceResult(result));
+            var bitmap = (RawBitmap.RawBitmap)invocation.GetInstance(1)!;
+            invocation.BeginAsync<RawBitmap.RawBitmap>(cancellationToken => instance.ConvertToColorProfileAsync(bitmap), result => invocation.SetInstanceResult(result));
         });
 
         registrar.RegisterAsyncMethod("Valsatia.ColorManagement.ICCColorProfile", "ConvertToColorProfileInPlaceAsync", "ConvertToColorProfileInPlaceAsync(Valsatia.RawBitmap)", ObjoAsyncConcurrency.Parallel, static invocation =>
         {
             var instance = (ColorProfile)invocation.GetInstance(0)!;
-            var argument1 = (RawBitmap.RawBitmap)invocation.GetInstance(1)!;
+            var bitmap = (RawBitmap.RawBitmap)invocation.GetInstance(1)!;
             // Uses the overload of BeginAsync that takes no result, so the completion callback
             // only reports an empty result once the in-place conversion has finished.
-            invocation.BeginAsync(start => instance.ConvertToColorProfileInPlaceAsync(argument1), () => invocation.SetNothingResult());
+            invocation.BeginAsync(cancellationToken => instance.ConvertToColorProfileInPlaceAsync(bitmap), () => invocation.SetNothingResult());
         });
 
         registrar.RegisterPropertyGetter("Valsatia.ColorManagement.ICCColorProfile", "Description", "Description", false, static invocation =>
