@@ -273,7 +273,7 @@ namespace Valsatia.ColorManagement
             int error = 0;
             // Only the bitmap's data pointer is passed; the bitmap object must stay alive until
             // this call returns.
-            nint instance = ICCColorProfile_FromRawBitmap(RawBitmap.GetModuleHandshake(), bitmap.DataPtr, ref error);
+            IntPtr instance = ICCColorProfile_FromRawBitmap(RawBitmap.GetModuleHandshake(), bitmap.DataPtr, ref error);
 
             if (error != 0)
             {
@@ -316,7 +316,7 @@ namespace Valsatia.ColorManagement
 
         public static ICCColorProfile Create_sRGB_Profile()
         {
-            nint instance = ICCColorProfile_CreateSRGBProfile(RawBitmap.GetModuleHandshake());
+            IntPtr instance = ICCColorProfile_CreateSRGBProfile(RawBitmap.GetModuleHandshake());
 
             if (instance == IntPtr.Zero)
             {
@@ -328,7 +328,7 @@ namespace Valsatia.ColorManagement
 
         public static ICCColorProfile CreateD50_Gray_Lab_Trc_Profile()
         {
-            nint instance = ICCColorProfile_CreateD50GrayProfile(RawBitmap.GetModuleHandshake());
+            IntPtr instance = ICCColorProfile_CreateD50GrayProfile(RawBitmap.GetModuleHandshake());
 
             if (instance == IntPtr.Zero)
             {
@@ -340,7 +340,7 @@ namespace Valsatia.ColorManagement
 
         public static ICCColorProfile CreateD65_Gray_sRGB_Trc_Profile()
         {
-            nint instance = ICCColorProfile_CreateD65Gray_sRGB_Trc_Profile(RawBitmap.GetModuleHandshake());
+            IntPtr instance = ICCColorProfile_CreateD65Gray_sRGB_Trc_Profile(RawBitmap.GetModuleHandshake());
 
             if (instance == IntPtr.Zero)
             {
@@ -352,7 +352,7 @@ namespace Valsatia.ColorManagement
 
         public static ICCColorProfile CreateD65_Gray_Linear_Profile()
         {
-            nint instance = ICCColorProfile_CreateD65GrayLinearProfile(RawBitmap.GetModuleHandshake());
+            IntPtr instance = ICCColorProfile_CreateD65GrayLinearProfile(RawBitmap.GetModuleHandshake());
 
             if (instance == IntPtr.Zero)
             {
@@ -364,7 +364,7 @@ namespace Valsatia.ColorManagement
 
         public static ICCColorProfile CreateRGB_Adobe_Profile()
         {
-            nint instance = ICCColorProfile_CreateRGBAdobeProfile(RawBitmap.GetModuleHandshake());
+            IntPtr instance = ICCColorProfile_CreateRGBAdobeProfile(RawBitmap.GetModuleHandshake());
 
             if (instance == IntPtr.Zero)
             {
@@ -482,7 +482,7 @@ namespace Valsatia.ColorManagement
             }
 
             int error = 0;
-            nint convertedBitmapInstance = ICCColorProfile_ConvertToColorProfile(instance, bitmap.DataPtr, ref error);
+            IntPtr convertedBitmapInstance = ICCColorProfile_ConvertToColorProfile(instance, bitmap.DataPtr, ref error);
 
             if (error != 0)
             {
@@ -507,7 +507,7 @@ namespace Valsatia.ColorManagement
 
             int error = 0;
             // The hint is passed as its long value: 8, 16 or 32 for the defined Depths members.
-            nint convertedBitmapInstance = ICCColorProfile_ConvertToColorProfile2(instance, bitmap.DataPtr, (long)destinationHint, ref error);
+            IntPtr convertedBitmapInstance = ICCColorProfile_ConvertToColorProfile2(instance, bitmap.DataPtr, (long)destinationHint, ref error);
 
             if (error != 0)
             {
